@@ -3,6 +3,23 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace servUConvert {
+  static class Program {
+    [STAThread]
+    static void Main(string[] args) {
+      if (args.Length < 2) {
+        Console.WriteLine("usage: servUConvert <Serv-U directory> <Xlight directory>");
+        return;
+      }
+      Convert convert = new Convert();
+      // The read changes the current directory: the write path is taken from where we started
+      string startDir = System.IO.Directory.GetCurrentDirectory();
+      if (convert.readServUConfigFile(args[0])) {
+        System.IO.Directory.SetCurrentDirectory(startDir);
+        convert.writeXlightConfigFiles(args[1]);
+      }
+    }
+  }
+
   public class Convert {
     // for convert
     public List<ftpDomain> domainList;
