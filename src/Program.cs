@@ -359,12 +359,46 @@ namespace servUConvert {
 
     
     /// <summary>
-    /// Group settings lines are read but have no effect, so groups keep only their name and domain
-    /// id.
+    /// Only HomeDir and the Access lines of a group have an effect, read as for a user.
     /// </summary>
     private void parseGroupConfig(string input) {
       int epos = input.IndexOf('=');
+      if (epos == -1) {
+        return;
+      }
+      string value = input.Substring(epos + 1);
+      value = value.Trim();
 
+      if (input.StartsWith("HomeDir")) {
+        currentGroup.homeDir = value;
+      }
+      else if (input.StartsWith("Access")) {
+        char[] delimiterChars = { '|' };
+        string[] perms = value.Split(delimiterChars);
+        if (perms.Length == 2) {
+          string sPerm = perms[1].Replace('P', 'S').Replace('M', '-');
+          if (string.Compare(perms[0], currentGroup.homeDir, true) == 0) {
+            currentGroup.homeDirPerm = sPerm.Trim();
+          }
+          else {
+            // not home dir, find the group's domain
+            ftpDomain pdomain = findDomainById(currentGroup.domainid);
+            if (pdomain != null) {
+              servuPath pathMap = pdomain.findServuPath(perms[0]);
+              if (pathMap != null) {
+                // A group has no user name
+                string pathName = pathMap.getVirtualPath(currentGroup.homeDir);
+                string pathRealDir = pathMap.getRealPath(null);
+                if (!string.IsNullOrEmpty(pathName) &&
+                    !string.IsNullOrEmpty(pathRealDir) &&
+                    !string.IsNullOrEmpty(sPerm)) {
+                  currentGroup.addVirtualPath(pathName, pathRealDir, sPerm);
+                }
+              }
+            }
+          }
+        }
+      }
     }
 
 

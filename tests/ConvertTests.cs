@@ -19,6 +19,11 @@ namespace servUConvert.Tests {
       Assert.True(convert.readServUConfigFile(dir));
       return convert;
     }
+    static string convertUsers(string ini) {
+      string dir = newDir();
+      Assert.True(read(ini).writeXlightConfigFiles(dir));
+      return File.ReadAllText(Path.Combine(dir, "ftpd.users"));
+    }
 
     [Fact]
     public void readFillsDomainsUsersAndGroups() {
@@ -74,6 +79,15 @@ namespace servUConvert.Tests {
         File.ReadAllText(Path.Combine(dir, "ftpd.users")).Replace("\r", ""));
       Assert.Equal("<virtualserver 127.0.0.1:21>\n\nbob:xx12345\n</virtualserver>\n\n",
         File.ReadAllText(Path.Combine(dir, "ftpd.password")).Replace("\r", ""));
+    }
+
+    [Fact]
+    public void groupAccessLineForAVirPathIsWritten() {
+      string users = convertUsers(domains + "\n[Domain1]\nVirPath1=D:\\pub|%HOME%|Pub\n\n" +
+        "[GROUP=staff|1]\nHomeDir=C:\\ftp\\staff\nAccess1=C:\\ftp\\staff|RWAMLCDP\n" +
+        "Access2=D:\\pub|RWLP\n");
+      Assert.Contains("<groupname \"staff\">\nVirtualPath: \"/Pub/|D:\\pub|RWLS\"\n</groupname>",
+        users.Replace("\r", ""));
     }
 
     [Fact]
