@@ -972,8 +972,11 @@ namespace servUConvert {
       if (0 != epos) {
         path = "/" + path;
       }
-      // The path name is appended with no separator, so the mapped part should end in a slash.
+      // One slash separates the mapped part from the path name.
       // Example: mappedDir "%HOME%/pub/" with name "DIR" gives "/pub/DIR/".
+      if (!path.EndsWith("/")) {
+        path = path + "/";
+      }
       path = path + name;
       int rpos = path.LastIndexOf('/');
       // Adds a trailing slash only when the last character is not already one, so the result
@@ -988,9 +991,8 @@ namespace servUConvert {
         // With no user name, realDir is returned as is, and any %USER% in it is left in place.
         return realDir;
       }
-      // %USER% is looked for in mappedDir but replaced in realDir. If mappedDir lacks the marker,
-      // realDir is returned unchanged even when it contains %USER%.
-      int epos = mappedDir.IndexOf("%USER%");
+      // %USER% in realDir is replaced by the user name.
+      int epos = realDir.IndexOf("%USER%");
       if (-1 == epos) {
         return realDir;
       }

@@ -91,6 +91,18 @@ namespace servUConvert.Tests {
     }
 
     [Fact]
+    public void virtualPathGetsASeparatorAndRealPathTheUserName() {
+      string users = convertUsers(domains + "\n[Domain1]\nVirPath1=D:\\pub|%HOME%|Pub\n" +
+        "VirPath2=D:\\share\\%USER%|%HOME%\\data|Mine\nVirPath3=E:\\docs|C:\\ftp\\bob\\docs|Docs\n" +
+        "VirPath4=F:\\dir|%HOME%/pub/|DIR\n\n[USER=bob|1]\nHomeDir=C:\\ftp\\bob\n" +
+        "Access1=D:\\pub|RL\nAccess2=D:\\share\\%USER%|RL\nAccess3=E:\\docs|RL\nAccess4=F:\\dir|RL\n");
+      Assert.Contains("VirtualPath: \"/Pub/|D:\\pub|RL\"", users);
+      Assert.Contains("VirtualPath: \"/data/Mine/|D:\\share\\bob|RL\"", users);
+      Assert.Contains("VirtualPath: \"/docs/Docs/|E:\\docs|RL\"", users);
+      Assert.Contains("VirtualPath: \"/pub/DIR/|F:\\dir|RL\"", users);
+    }
+
+    [Fact]
     public void emptyPathsReturnFalseAndWriteNothing() {
       string dir = newDir();
       Directory.SetCurrentDirectory(dir);
