@@ -51,16 +51,16 @@ namespace servUConvert {
     /// connection limit is written only when it is non-zero.
     /// </summary>
     public void writeXlightServerConfigFile() {
-      System.IO.StreamWriter Tex = null;
+      System.IO.StreamWriter writer = null;
       System.IO.FileInfo Tof = null;
       try {
         // CreateText overwrites any existing file. Domains with no IP or port are left out of the
         // output.
         Tof = new System.IO.FileInfo("ftpd.hosts");
-        Tex = Tof.CreateText();
+        writer = Tof.CreateText();
         foreach(ftpDomain domain in domainList)
         {
-          domain.writeServerConfig(Tex);
+          domain.writeServerConfig(writer);
         }
       }
       catch (System.IO.IOException e1) {
@@ -70,19 +70,19 @@ namespace servUConvert {
         MessageBox.Show(e2.Message);
       }
       finally {
-        if (Tex != null) {
-          Tex.Close();
+        if (writer != null) {
+          writer.Close();
         }
       }
     }
     public void writeXlightUserConfigFile() {
-      System.IO.StreamWriter Tex = null;
+      System.IO.StreamWriter writer = null;
       System.IO.FileInfo Tof = null;
       try {
         Tof = new System.IO.FileInfo("ftpd.users");
-        Tex = Tof.CreateText();
+        writer = Tof.CreateText();
         foreach (ftpDomain domain in domainList) {
-          domain.writeUserConfig(Tex);
+          domain.writeUserConfig(writer);
         }
       }
       catch (System.IO.IOException e1) {
@@ -92,19 +92,19 @@ namespace servUConvert {
         MessageBox.Show(e2.Message);
       }
       finally {
-        if (Tex != null) {
-          Tex.Close();
+        if (writer != null) {
+          writer.Close();
         }
       }
     }
     public void writeXlightPasswordConfigFile() {
-      System.IO.StreamWriter Tex = null;
+      System.IO.StreamWriter writer = null;
       System.IO.FileInfo Tof = null;
       try {
         Tof = new System.IO.FileInfo("ftpd.password");
-        Tex = Tof.CreateText();
+        writer = Tof.CreateText();
         foreach (ftpDomain domain in domainList) {
-          domain.writePasswordConfig(Tex);
+          domain.writePasswordConfig(writer);
         }
       }
       catch (System.IO.IOException e1) {
@@ -114,8 +114,8 @@ namespace servUConvert {
         MessageBox.Show(e2.Message);
       }
       finally {
-        if (Tex != null) {
-          Tex.Close();
+        if (writer != null) {
+          writer.Close();
         }
       }
     }
@@ -611,52 +611,52 @@ namespace servUConvert {
     /// Users are written before groups, and both are nested inside the domain's virtualserver
     /// block.
     /// </summary>
-    public void writeUserConfig(System.IO.StreamWriter Tex) {
+    public void writeUserConfig(System.IO.StreamWriter writer) {
       if (string.IsNullOrEmpty(ip)   ||
           string.IsNullOrEmpty(port)) {
         return;
       }
 
-      Tex.WriteLine(String.Format("<virtualserver {0}:{1}>", ip, port));
-      Tex.WriteLine("");
+      writer.WriteLine(String.Format("<virtualserver {0}:{1}>", ip, port));
+      writer.WriteLine("");
 
       foreach (ftpUser user in userList) {
-        user.writeUserConfig(Tex);
+        user.writeUserConfig(writer);
       }
       foreach (ftpGroup group in groupList) {
-        group.writeGroupConfig(Tex);
+        group.writeGroupConfig(writer);
       }
 
-      Tex.WriteLine(String.Format("</virtualserver>"));
-      Tex.WriteLine("");
+      writer.WriteLine(String.Format("</virtualserver>"));
+      writer.WriteLine("");
     }
-    public void writeServerConfig(System.IO.StreamWriter Tex) {
+    public void writeServerConfig(System.IO.StreamWriter writer) {
       if (string.IsNullOrEmpty(ip) ||
           string.IsNullOrEmpty(port)) {
         return;
       }
-      Tex.WriteLine(String.Format("<virtualserver {0}:{1}>", ip, port));
+      writer.WriteLine(String.Format("<virtualserver {0}:{1}>", ip, port));
       // MaxUser
       if (0 != maxUsers) {
-        Tex.WriteLine("MaxServerUsers:{0}", maxUsers);
+        writer.WriteLine("MaxServerUsers:{0}", maxUsers);
       }
-      Tex.WriteLine(String.Format("</virtualserver>"));
-      Tex.WriteLine("");
+      writer.WriteLine(String.Format("</virtualserver>"));
+      writer.WriteLine("");
     }
-    public void writePasswordConfig(System.IO.StreamWriter Tex) {
+    public void writePasswordConfig(System.IO.StreamWriter writer) {
       if (string.IsNullOrEmpty(ip) ||
           string.IsNullOrEmpty(port)) {
         return;
       }
-      Tex.WriteLine(String.Format("<virtualserver {0}:{1}>", ip, port));
-      Tex.WriteLine("");
+      writer.WriteLine(String.Format("<virtualserver {0}:{1}>", ip, port));
+      writer.WriteLine("");
 
       foreach (ftpUser user in userList) {
-        user.writePasswordConfig(Tex);
+        user.writePasswordConfig(writer);
       }
 
-      Tex.WriteLine(String.Format("</virtualserver>"));
-      Tex.WriteLine("");
+      writer.WriteLine(String.Format("</virtualserver>"));
+      writer.WriteLine("");
     }
 
     public void addUser(ftpUser user) {
@@ -776,64 +776,64 @@ namespace servUConvert {
       }
       return string.Empty;
     }
-    public void writeUserConfig(System.IO.StreamWriter Tex) {
+    public void writeUserConfig(System.IO.StreamWriter writer) {
       if (string.IsNullOrEmpty(name)) {
         return;
       }
-      Tex.WriteLine(String.Format("<username \"{0}\">", name));
+      writer.WriteLine(String.Format("<username \"{0}\">", name));
       if (!string.IsNullOrEmpty(group)) {
-        Tex.WriteLine(String.Format("GroupName:{0}", group));
+        writer.WriteLine(String.Format("GroupName:{0}", group));
       }
       // No password
       if (string.IsNullOrEmpty(password)) {
-        Tex.WriteLine("AllowNoPassword:yes");
+        writer.WriteLine("AllowNoPassword:yes");
       }
       // Down Speed
       if (0 != downloadSpeed) {
-        Tex.WriteLine("MaxDownloadSpeed:{0}", downloadSpeed);
+        writer.WriteLine("MaxDownloadSpeed:{0}", downloadSpeed);
       }
       // Up Speed
       if (0 != uploadSpeed) {
-        Tex.WriteLine("MaxUploadSpeed:{0}", uploadSpeed);
+        writer.WriteLine("MaxUploadSpeed:{0}", uploadSpeed);
       }
       // MaxUser
       if (0 != maxUsers) {
-        Tex.WriteLine("MaxConnections:{0}", maxUsers);
+        writer.WriteLine("MaxConnections:{0}", maxUsers);
       }
       // MaxIPUser
       if (0 != maxIPUsers) {
-        Tex.WriteLine("MaxConnPerIP:{0}", maxIPUsers);
+        writer.WriteLine("MaxConnPerIP:{0}", maxIPUsers);
       }
       // MaxIdleTime
       if (0 != timeout) {
-        Tex.WriteLine("MaxIdleTimes:{0}", timeout);
+        writer.WriteLine("MaxIdleTimes:{0}", timeout);
       }
       // MaxSessionDuration
       if (0 != sessionTimeout) {
-        Tex.WriteLine("MaxSessionDuration:{0}", sessionTimeout);
+        writer.WriteLine("MaxSessionDuration:{0}", sessionTimeout);
       }
       // Quota 
       if (enableDiskQuota) {
-        Tex.WriteLine("EnableQuotas:yes");
+        writer.WriteLine("EnableQuotas:yes");
         if (0 != maxDiskQuota) {
-          Tex.WriteLine("MaxDiskQuota:{0}", maxDiskQuota);
+          writer.WriteLine("MaxDiskQuota:{0}", maxDiskQuota);
         }
       }
       // Home dir
-      Tex.WriteLine(printHomeDirEntry());
+      writer.WriteLine(printHomeDirEntry());
       // Other directories
       foreach (ftpVirtualPath path in virtualPathList) {
-        Tex.WriteLine(path.printVirtualPath());
+        writer.WriteLine(path.printVirtualPath());
       }
-      Tex.WriteLine(String.Format("</username>"));
-      Tex.WriteLine("");
+      writer.WriteLine(String.Format("</username>"));
+      writer.WriteLine("");
     }
-    public void writePasswordConfig(System.IO.StreamWriter Tex) {
+    public void writePasswordConfig(System.IO.StreamWriter writer) {
       if (string.IsNullOrEmpty(name) ||
           string.IsNullOrEmpty(password)) {
         return;
       }
-      Tex.WriteLine(printPasswordEntry());
+      writer.WriteLine(printPasswordEntry());
     }
   }
   public class ftpGroup {
@@ -880,18 +880,18 @@ namespace servUConvert {
       set { _domainid = value; }
     }
 
-    public void writeGroupConfig(System.IO.StreamWriter Tex) {
+    public void writeGroupConfig(System.IO.StreamWriter writer) {
       if (string.IsNullOrEmpty(name)) {
         return;
       }
-      Tex.WriteLine(String.Format("<groupname \"{0}\">", name));
+      writer.WriteLine(String.Format("<groupname \"{0}\">", name));
 
       // Other directories
       foreach (ftpVirtualPath path in virtualPathList) {
-        Tex.WriteLine(path.printVirtualPath());
+        writer.WriteLine(path.printVirtualPath());
       }
-      Tex.WriteLine(String.Format("</groupname>"));
-      Tex.WriteLine("");
+      writer.WriteLine(String.Format("</groupname>"));
+      writer.WriteLine("");
     }
   }
 
