@@ -52,12 +52,10 @@ namespace servUConvert {
     /// </summary>
     public void writeXlightServerConfigFile() {
       System.IO.StreamWriter writer = null;
-      System.IO.FileInfo Tof = null;
       try {
         // CreateText overwrites any existing file. Domains with no IP or port are left out of the
         // output.
-        Tof = new System.IO.FileInfo("ftpd.hosts");
-        writer = Tof.CreateText();
+        writer = new System.IO.FileInfo("ftpd.hosts").CreateText();
         foreach(ftpDomain domain in domainList)
         {
           domain.writeServerConfig(writer);
@@ -77,10 +75,8 @@ namespace servUConvert {
     }
     public void writeXlightUserConfigFile() {
       System.IO.StreamWriter writer = null;
-      System.IO.FileInfo Tof = null;
       try {
-        Tof = new System.IO.FileInfo("ftpd.users");
-        writer = Tof.CreateText();
+        writer = new System.IO.FileInfo("ftpd.users").CreateText();
         foreach (ftpDomain domain in domainList) {
           domain.writeUserConfig(writer);
         }
@@ -99,10 +95,8 @@ namespace servUConvert {
     }
     public void writeXlightPasswordConfigFile() {
       System.IO.StreamWriter writer = null;
-      System.IO.FileInfo Tof = null;
       try {
-        Tof = new System.IO.FileInfo("ftpd.password");
-        writer = Tof.CreateText();
+        writer = new System.IO.FileInfo("ftpd.password").CreateText();
         foreach (ftpDomain domain in domainList) {
           domain.writePasswordConfig(writer);
         }
@@ -151,17 +145,17 @@ namespace servUConvert {
       if (string.IsNullOrEmpty(ServUPath)) {
         return ret;
       }
-      System.IO.StreamReader Tof = null;
+      System.IO.StreamReader reader = null;
       try {
         // Also changes the process current directory. The fixed file name "ServUDaemon.ini" is
         // resolved against it.
         System.IO.Directory.SetCurrentDirectory(ServUPath);
-        Tof = System.IO.File.OpenText("ServUDaemon.ini");
+        reader = System.IO.File.OpenText("ServUDaemon.ini");
         // Read all input
         string buf = null;
         // Read DOMAIN
         bool bGetDomain = false;
-        while ((buf = Tof.ReadLine()) != null) {
+        while ((buf = reader.ReadLine()) != null) {
           buf = buf.Trim();
           // Domain lines are taken only between "[DOMAINS]" and the next section header. The
           // header check below then resets the current user, group and domain for every section,
@@ -218,8 +212,8 @@ namespace servUConvert {
         MessageBox.Show(e2.Message);
       }
       finally {
-        if (Tof != null) {
-          Tof.Close();
+        if (reader != null) {
+          reader.Close();
         }
       }
 
